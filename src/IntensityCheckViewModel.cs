@@ -9,7 +9,6 @@ namespace Pegasus.Client.Modules.Diagnostics
     using Core.Messaging;
     using Core.ViewObjects;
 
-    using Pegasus.Client.Core.CommonUI.Commands;
     using Pegasus.Client.Core.CommonUI.ViewModel;
 
     using Prism.Events;
@@ -128,11 +127,11 @@ namespace Pegasus.Client.Modules.Diagnostics
             _isCleaning = true;
             Extensions.RunOnUI(() => SpectralDataList.Clear());
             Results = null;
-            // Bias is cleared before UV and visible are set, so the at-least-one rule in the
+            // UV and visible are set before bias is cleared, so the at-least-one rule in the
             // setters never blocks the reset.
-            IsBiasChecked = false;
             IsUvChecked = true;
             IsVisibleChecked = true;
+            IsBiasChecked = false;
             AllCheckboxesEnabled = false;
 
             HeaderViewModel.ShowPassMessage = false;

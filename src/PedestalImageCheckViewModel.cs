@@ -6,7 +6,7 @@ namespace Pegasus.Client.Modules.Diagnostics
 
     using Core.Messaging;
     using Core.ViewObjects;
-    using Infrastructure;
+    using Core.Infrastructure;
 
     using Pegasus.Client.Core.Resources.Localization;
 

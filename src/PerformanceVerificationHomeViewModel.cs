@@ -133,7 +133,7 @@ namespace Pegasus.Client.Modules.Diagnostics
             // key.
             var navigationParams = new NavigationParameters
             {
-                {Infrastructure.Constants.TargetAbsValues, new PerformanceTargets(_target260, _target302)}
+                {Constants.TargetAbsValues, new PerformanceTargets(_target260, _target302)}
             };
 
             _regionManager.RequestNavigate(Constants.ContentRegion, nameof(PerformanceVerificationRunView), navigationParams);

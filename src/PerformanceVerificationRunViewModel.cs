@@ -9,11 +9,15 @@ namespace Pegasus.Client.Modules.Diagnostics
     using Pegasus.Client.Core.ViewObjects;
     using Prism.Regions;
     using OxyPlot;
+    using OxyPlot.Axes;
     using Pegasus.Common.Contracts.Instrument.TransferObjects;
     using Pegasus.Client.Core.CommonUI.Dialogs;
     using Pegasus.Client.Core.CommonUI.PlotView;
     using Microsoft.Extensions.Logging;
     using AppBase;
+    using Core.Messaging;
+    using Prism.Events;
+    using Prism.Services.Dialogs;
     
     public class PerformanceVerificationRunViewModel : ViewModelBase<PerformanceSpectralData>
     {
@@ -41,6 +45,20 @@ namespace Pegasus.Client.Modules.Diagnostics
             "0.05 mm",
             "0.03 mm"
         };
+
+        public PerformanceVerificationRunViewModel(IMeasureEngineClient measureEngineClient, IRegionManager regionManager,
+            IEventAggregator eventAggregator, IDialogService dialogService, IDataEngineClient dataEngineClient) :
+            base(measureEngineClient, regionManager, eventAggregator, dialogService, dataEngineClient)
+        {
+            ApplicationMajorType = nameof(Constants.ApplicationMajor.Diagnostics);
+            ApplicationType = nameof(Constants.App.DiagnosticsPV);
+            PvSpectraResultsList = new Dictionary<PerformanceSpectralData, PerformanceResultsInfo>();
+            SpectrogramPlotModel = new SpectralView();
+            // Axes[0] is the deviation, Axes[1] the measurement number.
+            PerformanceCurveModel = new PlotModel();
+            PerformanceCurveModel.Axes.Add(new LinearAxis { Position = AxisPosition.Left });
+            PerformanceCurveModel.Axes.Add(new LinearAxis { Position = AxisPosition.Bottom, Minimum = 0.5 });
+        }
 
         public PerformanceResultsInfo ResultsInfo
         {
