@@ -120,6 +120,10 @@ namespace Pegasus.Client.Modules.Diagnostics
             if (IsRecalibration && ImageCheckSuccess)
                 return;
 
+            // The camera's own failure with the lowest value gives the message; the instrument
+            // failures below override it.
+            if (_imageCheckResults.CheckResultsEnumList.Count > 0)
+                ImageCheckResultCategory = _imageCheckResults.CheckResultsEnumList.Min();
             // This is a plain if, not part of the chain, so any later match overrides BeamsOff.
             // BeamsOff survives only when none of the others are present.
             if (_imageCheckResults.CheckResultsEnumList.Contains(ImageCheckResultEnum.BeamsOff))

@@ -150,8 +150,17 @@ namespace Pegasus.Client.Modules.AppBase
 
         public override bool CanMeasureSampleExecute() => !IsMeasuring;
 
-        public override void SendMeasureCommand() =>
-            IsMeasuring = IsBlankRequired ? SendBlankMeasureCommand() : SendSampleMeasureCommand();
+        /// <summary>
+        /// In flight before the request goes out, since its data may arrive before the send returns.
+        /// </summary>
+        public override void SendMeasureCommand()
+        {
+            IsMeasuring = true;
+            if (!(IsBlankRequired ? SendBlankMeasureCommand() : SendSampleMeasureCommand()))
+            {
+                IsMeasuring = false;
+            }
+        }
 
         public virtual bool SendBlankMeasureCommand() => false;
 

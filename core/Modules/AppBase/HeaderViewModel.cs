@@ -149,8 +149,8 @@ namespace Pegasus.Client.Modules.AppBase
         #endregion
 
         /// <summary>
-        /// Shows Blank while the live processor owes one, else Measure, and starts the sample names
-        /// again. Only the intensity check measures at a chosen location; the others use the
+        /// Shows Blank while the live processor owes one, else Measure, and starts the messages and
+        /// sample names again. Only the intensity check measures at a chosen location; the others use the
         /// pedestal.
         /// </summary>
         public void SetHeaderStateForApp(string app)
@@ -158,6 +158,8 @@ namespace Pegasus.Client.Modules.AppBase
             var isLive = AppProcessor?.IsLive == true;
             IsBlankVisible = IsAutoBlankVisible = isLive && AppProcessor.IsBlankRequired;
             MeasureVisibility = IsAutoMeasureVisible = isLive && !AppProcessor.IsBlankRequired;
+            ShowPassMessage = ShowFailMessage = false;
+            PedestalImage = null;
             NameBase = string.Empty;
             SampleIndex = 1;
             if (app != nameof(Constants.App.DiagnosticsIntensityCheck))
