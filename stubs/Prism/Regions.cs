@@ -6,6 +6,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using CommonServiceLocator;
 using Prism.Mvvm;
 
@@ -137,7 +138,22 @@ namespace Prism.Regions
         private static Type FindViewModelType(string viewName) =>
             AppDomain.CurrentDomain.GetAssemblies()
                 .Where(assembly => !assembly.IsDynamic)
-                .SelectMany(assembly => assembly.GetExportedTypes())
+                .SelectMany(LoadableTypes)
                 .First(type => type.Name == viewName + "Model");
+
+        /// <summary>
+        /// The types of an assembly that load here; where WPF is missing its views do not.
+        /// </summary>
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(type => type != null);
+            }
+        }
     }
 }
