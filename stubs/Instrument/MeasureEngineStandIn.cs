@@ -137,7 +137,7 @@ namespace Pegasus.Stubs.Instrument
                     Spectrum = spectrum
                 }.SerializeToString());
             }
-            Report("Sample", location, results, new Dictionary<string, string> { { ResultKeys.Location, location } });
+            Report("Sample", location, results, new Dictionary<string, string>());
         }
         #endregion
 
@@ -152,7 +152,7 @@ namespace Pegasus.Stubs.Instrument
             _pvBlank = Read<List<DataVector>>("PVBlank");
             _pvDeviations = _pvBlank.Select(_ => new List<float>()).ToList();
             Report("Blank", "Pedestal", new Dictionary<string, string> { { ResultKeys.NumMeasurementsComplete, "0" } },
-                PvArgs(target260, target302));
+                new Dictionary<string, string>());
         }
 
         /// <summary>
@@ -180,25 +180,17 @@ namespace Pegasus.Stubs.Instrument
             var largest = _pvDeviations.SelectMany(d => d).Max(d => Math.Abs(d));
             var status = count < 10 ? string.Empty
                 : largest <= 0.05 ? "pass" : largest <= 0.08 ? "narrowfailure" : largest <= 0.15 ? "widefailure" : "grossfailure";
-            var args = PvArgs(target260, target302);
-            args.Add(ResultKeys.SampleName, sampleName);
             Report("Sample", "Pedestal", new Dictionary<string, string>
             {
                 { ResultKeys.PathLengthSpectra, spectra.SerializeToString() },
                 { ResultKeys.Deviations, Enumerable.Range(0, spectra.Count).ToDictionary(p => p, p => _pvDeviations[p].ToArray()).SerializeToString() },
                 { ResultKeys.NumMeasurementsComplete, count.ToString() },
                 { ResultKeys.PassFailStatus, status }
-            }, args);
+            }, new Dictionary<string, string> { { ResultKeys.SampleName, sampleName } });
         }
 
         private static double AbsorbanceAt(DataVector spectrum, double wavelength) =>
             spectrum.Y[Array.IndexOf(spectrum.X, spectrum.X.OrderBy(x => Math.Abs(x - wavelength)).First())];
-
-        private static Dictionary<string, string> PvArgs(double target260, double target302) => new Dictionary<string, string>
-        {
-            { ResultKeys.Target260, target260.ToString() },
-            { ResultKeys.Target302, target302.ToString() }
-        };
         #endregion
 
         private T Read<T>(string workflow) => File.ReadAllText(Path.Combine(_readingsFolder, workflow + ".json")).DeserializeFromString<T>();

@@ -41,13 +41,10 @@ namespace Prism.Regions
 
     public class NavigationContext
     {
-        public NavigationContext(string source, NavigationParameters parameters)
+        public NavigationContext(NavigationParameters parameters)
         {
-            Source = source;
             Parameters = parameters;
         }
-
-        public string Source { get; }
 
         public NavigationParameters Parameters { get; }
     }
@@ -112,7 +109,7 @@ namespace Prism.Regions
         public void RequestNavigate(string regionName, string source, NavigationParameters navigationParameters = null)
         {
             var region = Regions[regionName];
-            var context = new NavigationContext(source, navigationParameters ?? new NavigationParameters());
+            var context = new NavigationContext(navigationParameters ?? new NavigationParameters());
 
             void Navigate(bool confirmed)
             {

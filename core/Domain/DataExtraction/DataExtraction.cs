@@ -16,9 +16,6 @@ namespace Pegasus.Client.Core.Domain.DataExtraction
         public const string WorkflowArgs = "WorkflowArgs";
         public const string MeasurementType = "MeasurementType";
         public const string SampleName = "SampleName";
-        public const string Target260 = "Target260";
-        public const string Target302 = "Target302";
-        public const string Location = "Location";
 
         /// <summary>
         /// "Pass" or "Fail".
