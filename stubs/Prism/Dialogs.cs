@@ -12,7 +12,6 @@ namespace Prism.Services.Dialogs
 
     public enum ButtonResult
     {
-        None,
         OK,
         Cancel
     }
