@@ -88,7 +88,10 @@ namespace Pegasus.Client.Modules.AppBase
             }
         }
 
-        public string NextSampleName => SampleIndex == null ? NameBase : $"{NameBase} {SampleIndex}";
+        /// <summary>
+        /// The name base and the sample index; only the name base while either is missing.
+        /// </summary>
+        public string NextSampleName => SampleIndex == null || string.IsNullOrEmpty(NameBase) ? NameBase : $"{NameBase} {SampleIndex}";
 
         public string MeasurementInfo
         {
