@@ -21,6 +21,7 @@ namespace Pegasus.Client.Tests
     /// </summary>
     internal class ProgramRun : IDialogService
     {
+        private readonly OneAtATime _uiThread = new OneAtATime();
         private readonly string _readingsFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 
         public ProgramRun()
@@ -28,6 +29,8 @@ namespace Pegasus.Client.Tests
             Directory.CreateDirectory(_readingsFolder);
             Write("Instrument", new { SerialNumber = "SN-7" });
             GlobalSettings.ShowCleanAndSampleNotification = true;
+            SynchronizationContext.SetSynchronizationContext(_uiThread);
+            Extensions.CaptureUIThread();
             Program = new Composition(_readingsFolder, this);
         }
 
@@ -45,8 +48,8 @@ namespace Pegasus.Client.Tests
         }
 
         /// <summary>
-        /// Acts, then waits until the view on screen has taken the measurements that the instrument
-        /// answers.
+        /// Acts as the UI thread does, then waits until the view on screen has taken the
+        /// measurements that the instrument answers.
         /// </summary>
         public void Answered(Action act, int answers = 1)
         {
@@ -54,7 +57,10 @@ namespace Pegasus.Client.Tests
             Action<MeasurementTO> onAnswer = _ => answered.Signal();
             var measurementEvent = ServiceLocator.Current.GetInstance<IEventAggregator>().GetEvent<PubSubEvent<MeasurementTO>>();
             measurementEvent.Subscribe(onAnswer);
-            act();
+            lock (_uiThread)
+            {
+                act();
+            }
             Assert.True(answered.Wait(5000), "the instrument did not answer");
             measurementEvent.Unsubscribe(onAnswer);
         }
@@ -73,6 +79,21 @@ namespace Pegasus.Client.Tests
         {
             Dialogs.Add(parameters.GetValue<string>("message"));
             callback(new DialogResult(ButtonResult.OK));
+        }
+
+        /// <summary>
+        /// Stands for the UI thread: what the instrument answers runs one at a time, and not while
+        /// the test acts.
+        /// </summary>
+        private class OneAtATime : SynchronizationContext
+        {
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                lock (this)
+                {
+                    d(state);
+                }
+            }
         }
     }
 }
