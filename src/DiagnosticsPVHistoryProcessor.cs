@@ -13,7 +13,7 @@ namespace Pegasus.Client.Modules.Diagnostics
 {
     /// <summary>
     /// Reloads a performance verification run: one spectrum and one result set per non-blank
-    /// measurement, plus the cumulative analysis taken from the last measurement.
+    /// measurement, plus the cumulative analysis taken from the last non-blank measurement.
     /// </summary>
     internal class DiagnosticsPVHistoryProcessor :
         AppHistoryProcessorBase<PerformanceSpectralData,
@@ -76,10 +76,8 @@ namespace Pegasus.Client.Modules.Diagnostics
                     var resultsInfo = extractor.GetResultsInfo();
                     _pvSpectraResultsList.Add(spectralData, resultsInfo);
 
-                    // Analysis results are cumulative, so only the final entry is read. If that
-                    // final entry is a blank, the analysis stays null or holds the value from an
-                    // earlier load.
-                    if (i == MeasurementTOs.Count - 1)
+                    // Analysis results are cumulative, so only the last non-blank entry is read.
+                    if (i == MeasurementTOs.FindLastIndex(m => m.MeasurementType != "Blank"))
                     {
                         var numMeasurement = 0;
                         _analysisResults = extractor.GetAnalysisResults(ref numMeasurement);
@@ -115,9 +113,11 @@ namespace Pegasus.Client.Modules.Diagnostics
         {
             base.CleanUp();
             _spectralDataList.Clear();
-            // Both lists have to be emptied so that reloading does not stack spectra or hit
-            // duplicate keys.
+            // Both lists and the analysis have to be emptied so that reloading does not stack
+            // spectra, hit duplicate keys or keep an earlier analysis.
             _pvSpectraResultsList.Clear();
+            _analysisResults = null;
+            _numMeasurements = 0;
         }
 
         public override void HandleHistoryQueryEvent(IMeasurementQueryEvent measurementQueryEvent)

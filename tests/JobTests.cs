@@ -1,8 +1,11 @@
 using System.Linq;
+using CommonServiceLocator;
 using OxyPlot;
 using OxyPlot.Series;
 using Pegasus.Client.Core.Resources.Localization;
 using Pegasus.Client.Modules.Diagnostics;
+using Pegasus.Common.Contracts.Instrument.TransferObjects;
+using Pegasus.Stubs.Instrument;
 using Xunit;
 
 namespace Pegasus.Client.Tests
@@ -232,6 +235,29 @@ namespace Pegasus.Client.Tests
             Assert.Equal(Strings.PerformanceNarrowFailureMessage, _run.Program.Header.PassFailMessage);
             Assert.Equal(5, pv.PerformanceCurveModel.Series.Count);
             Assert.Equal(5, pv.SpectrogramPlotModel.ViewModel.Series.Count);
+        }
+
+        [Fact]
+        public void ReloadedRunEndingInABlankShowsTheDeviationsOfItsLastSample()
+        {
+            StartPv(0.01);
+            for (var i = 0; i < 3; i++)
+            {
+                _run.Answered(() => _run.Program.Header.MeasureCommand.Execute());
+            }
+            ServiceLocator.Current.GetInstance<DataEngineStandIn>().Store(new MeasurementTO
+            {
+                ExperimentId = _run.Program.Header.AppProcessor.ExperimentId,
+                MeasurementType = "Blank",
+                Location = "Pedestal"
+            });
+
+            _run.Program.Reload();
+            var pv = (PerformanceVerificationRunViewModel)_run.Program.Content;
+
+            ProgramRun.Until(() => pv.SelectedSpectralData != null);
+            Assert.Equal(2, pv.NumMeasurements);
+            Assert.Equal(2, ((ScatterSeries)pv.PerformanceCurveModel.Series[0]).Points.Count);
         }
         #endregion
     }
