@@ -3,13 +3,12 @@ namespace Pegasus.Client.Modules.Diagnostics
     using System;
     using System.Collections.Generic;
 
+    using OxyPlot;
     using OxyPlot.Series;
 
     using Core.CommonUI.ViewModel;
     using Core.Messaging;
     using Core.ViewObjects;
-
-    using Pegasus.Client.Core.CommonUI.ViewModel;
 
     using Prism.Events;
     using Prism.Regions;
@@ -18,8 +17,6 @@ namespace Pegasus.Client.Modules.Diagnostics
     using Pegasus.Common.Contracts.Instrument.TransferObjects;
     using Pegasus.Client.Core.Resources.Localization;
     using Pegasus.Client.Core.Infrastructure;
-
-    using OxyOxyColor = OxyPlot.OxyColor;
 
     /// <summary>
     /// Shows the UV, visible and bias spectra with per-spectrum toggles and an overall pass or fail
@@ -187,7 +184,7 @@ namespace Pegasus.Client.Modules.Diagnostics
                     // chart lists series in the same UV, visible, bias order as the selected IDs.
                     if (ChartViewModel.ViewModel.Series[coloredSpectra++] is LineSeries lineSeries)
                     {
-                        lineSeries.Color = OxyOxyColor.FromRgb(0, 158, 0);
+                        lineSeries.Color = OxyColor.FromRgb(0, 158, 0);
                     }
                 };
                 selectedIds.Add(uvSpectralData.Id);
@@ -199,7 +196,7 @@ namespace Pegasus.Client.Modules.Diagnostics
                 {
                     if (ChartViewModel.ViewModel.Series[coloredSpectra++] is LineSeries lineSeries)
                     {
-                        lineSeries.Color = OxyOxyColor.FromRgb(255, 147, 0);
+                        lineSeries.Color = OxyColor.FromRgb(255, 147, 0);
                     }
                 };
                 selectedIds.Add(visibleSpectralData.Id);
@@ -211,7 +208,7 @@ namespace Pegasus.Client.Modules.Diagnostics
                 {
                     if (ChartViewModel.ViewModel.Series[coloredSpectra++] is LineSeries lineSeries)
                     {
-                        lineSeries.Color = OxyOxyColor.FromRgb(0, 150, 240);
+                        lineSeries.Color = OxyColor.FromRgb(0, 150, 240);
                     }
                 };
                 selectedIds.Add(biasSpectralData.Id);
