@@ -135,8 +135,7 @@ namespace Pegasus.Client.Modules.Diagnostics
         public override void OnNavigatedTo(NavigationContext navigationContext)
         {
             base.OnNavigatedTo(navigationContext);
-            HeaderViewModel.ExperimentName = Core.Resources.Localization.
-                Strings.PerformanceVerificationTitle;
+            HeaderViewModel.ExperimentName = Strings.PerformanceVerificationTitle;
         }
     }
 }

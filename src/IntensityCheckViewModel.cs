@@ -248,7 +248,7 @@ namespace Pegasus.Client.Modules.Diagnostics
                                     SpectralDataList[2].PassFailStatus == "narrowfailure";
 
                 HeaderViewModel.ShowFailMessage = true;
-                HeaderViewModel.PassFailMessage = isNarrowFail ? Core.Resources.Localization.Strings.PerformanceNarrowFailureMessage : Strings.PerformanceFailMessage;
+                HeaderViewModel.PassFailMessage = isNarrowFail ? Strings.PerformanceNarrowFailureMessage : Strings.PerformanceFailMessage;
             }
         }
         #endregion

@@ -272,7 +272,7 @@ namespace Pegasus.Client.Modules.Diagnostics
         {
             base.OnNavigatedTo(navigationContext);
             // TargetValues is null when the parameter is missing or is not a PerformanceTargets.
-            TargetValues = navigationContext.Parameters["TargetAbsValues"] as PerformanceTargets;
+            TargetValues = navigationContext.Parameters[Constants.TargetAbsValues] as PerformanceTargets;
         }
         
         protected override void UpdatePlotViewsOnSelectionChanged()
