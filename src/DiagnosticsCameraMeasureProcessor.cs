@@ -159,7 +159,7 @@ namespace Pegasus.Client.Modules.Diagnostics
         {
             IsRecalibration = true;
             _isSendingRecalibration = true;
-            ((DelegateCommandBase)HeaderViewModel.MeasureCommand).RaiseCanExecuteChanged();
+            HeaderViewModel.MeasureCommand.RaiseCanExecuteChanged();
             MeasureEngineClient.StartImageRecalibration();
             ViewModel.CleanUpBeforeNextMeasure();
         }
