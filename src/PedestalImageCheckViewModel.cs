@@ -218,7 +218,7 @@ namespace Pegasus.Client.Modules.Diagnostics
                 DataPoint = Strings.EmptyColumnDetection,
                 Value = _resultsInfo.BrokenColumn,
                 AcceptanceLimits = Strings.CameraPass
-            }); ;
+            });
             ResultsEntries.Add(new ResultsEntry
             {
                 DataPoint = Strings.Sharpness,
