@@ -79,9 +79,7 @@ namespace Pegasus.Client.Modules.Diagnostics
                     // Analysis results are cumulative, so only the last non-blank entry is read.
                     if (i == MeasurementTOs.FindLastIndex(m => m.MeasurementType != "Blank"))
                     {
-                        var numMeasurement = 0;
-                        _analysisResults = extractor.GetAnalysisResults(ref numMeasurement);
-                        _numMeasurements = numMeasurement;
+                        _analysisResults = extractor.GetAnalysisResults(ref _numMeasurements);
                     }
                 }
             }

@@ -87,11 +87,9 @@ namespace Pegasus.Client.Modules.Diagnostics
             var extractor = new PerformanceResultsExtractor(ProgressResults);
             _performanceSpectralData = extractor.GetSpectraData(ProgressInputs);
             ConcreteViewModel.ResultsInfo = extractor.GetResultsInfo();
-            var numMeasurement = 0;
             // The extractor reports the cumulative measurement count through the ref argument, and
             // that count drives the cap of ten.
-            ConcreteViewModel.AnalysisResults = extractor.GetAnalysisResults(ref numMeasurement);
-            _numMeasurements = numMeasurement;
+            ConcreteViewModel.AnalysisResults = extractor.GetAnalysisResults(ref _numMeasurements);
         }
 
         protected override void UpdateDataAfterMeasure()
