@@ -196,9 +196,9 @@ namespace Pegasus.Client.Modules.Diagnostics
             }
         }
 
-        private void AddDeviationScatterSeries(int pedId, float[] stdDev, int count)
+        private void AddDeviationScatterSeries(int pathLength, float[] deviations, int count)
         {
-            var series = PlotModelHelper.GetDeviationScatterSeries(pedId, stdDev, count);
+            var series = PlotModelHelper.GetDeviationScatterSeries(pathLength, deviations, count);
             // Contains compares references, so a freshly built series is normally added; the Clear
             // above prevents duplicates.
             if (!PerformanceCurveModel.Series.Contains(series))
